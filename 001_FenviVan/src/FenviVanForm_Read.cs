@@ -633,7 +633,7 @@ namespace FenviVan
                 // not rejected, then restored.
                 gasOption.WidenControlLimits();
             }
-            Config.ConfigFileToGui(path + _dockFileName + ".cfg", GetDockIniControls(), null, defaults);
+            Config.Config.ConfigFileToGui(path + _dockFileName + ".cfg", GetDockIniControls(), null, defaults);
             foreach (var gasOption in _gasOptions)
             {
                 gasOption.ResetLimits();
@@ -661,12 +661,12 @@ namespace FenviVan
                 // FormUtils.GetControlEnables receives the gas name length.
                 var enables = FormUtils.GetControlEnables(controls, gas.Length);
 
-                Config.ConfigFileToGui(path + gas + ".cfg", controls, enables, defaults);
+                Config.Config.ConfigFileToGui(path + gas + ".cfg", controls, enables, defaults);
                 UpdateDisplayCombobox(gas);
             }
             if (reportTab.TabPages.Contains(tabPageMgc))
             {
-                Config.ConfigFileToGui(path + "mgc.cfg", GetMgcIniControls(tabPageMgc), GetMgcIniControlEnables(tabPageMgc),
+                Config.Config.ConfigFileToGui(path + "mgc.cfg", GetMgcIniControls(tabPageMgc), GetMgcIniControlEnables(tabPageMgc),
                     defaults);
                 MgcUserMsgCombine(userIdMgcUnit);
                 // The H2S TWA choice is taken from the unit checkbox: checked gives index 1,
@@ -675,14 +675,14 @@ namespace FenviVan
             }
             if (reportTab.TabPages.Contains(tabPageMgcPump))
             {
-                Config.ConfigFileToGui(path + "mgcPump.cfg", GetMgcIniControls(tabPageMgcPump), GetMgcIniControlEnables(tabPageMgcPump),
+                Config.Config.ConfigFileToGui(path + "mgcPump.cfg", GetMgcIniControls(tabPageMgcPump), GetMgcIniControlEnables(tabPageMgcPump),
                     defaults);
                 MgcUserMsgCombine(userIdMgcPumpUnit);
                 twaMethodMgcPumpH2s.SelectedIndex = (twaMethodMgcPumpUnit.Checked) ? 1 : 0;
             }
             if (reportTab.TabPages.Contains(tabPageMgcS))
             {
-                Config.ConfigFileToGui(path + "mgcSimple.cfg", GetMgcIniControls(tabPageMgcS), GetMgcIniControlEnables(tabPageMgcS),
+                Config.Config.ConfigFileToGui(path + "mgcSimple.cfg", GetMgcIniControls(tabPageMgcS), GetMgcIniControlEnables(tabPageMgcS),
                     defaults);
                 MgcUserMsgCombine(userIdMgcSUnit);
                 twaMethodMgcSH2s.SelectedIndex = (twaMethodMgcSUnit.Checked) ? 1 : 0;

@@ -4,8 +4,8 @@ namespace FenviVan {
     /// <summary>
     /// FnDone receives this same object once the job finishes.
     /// </summary>
-    public class IrWorkerArgs {
-        public delegate void IrComplete(IrWorkerArgs worker);
+    public class DockWorkerArgs {
+        public delegate void IrComplete(DockWorkerArgs worker);
 
         public enum WorkerType {
             FirmwareUpgrade,
@@ -18,7 +18,7 @@ namespace FenviVan {
         }
 
         public WorkerType WorkType { get; set; }
-        public List<string> IrFileNames { get; set; }
+        public List<FileWithUserId> IrFileNames { get; set; }
         public List<string> LocalFileNames { get; set; }
         public IrComplete FnDone { get; set; }
 
@@ -27,11 +27,11 @@ namespace FenviVan {
         /// property stays null, so a job without an infrared or local file name has null lists, not
         /// empty ones.
         /// </summary>
-        public IrWorkerArgs(WorkerType type, IrComplete fn, string irFileName = null, string localFileName = null) {
+        public DockWorkerArgs(WorkerType type, IrComplete fn, string irFileName = null, string localFileName = null) {
             WorkType = type;
             FnDone = fn;
             if (irFileName != null) {
-                IrFileNames = new List<string>() { irFileName };
+                IrFileNames = new List<FileWithUserId>() { new FileWithUserId(irFileName) };
             }
             if (localFileName != null) {
                 LocalFileNames = new List<string>() { localFileName };
@@ -42,7 +42,7 @@ namespace FenviVan {
         /// The given lists are stored as they are, so later changes by the caller show up in this
         /// job.
         /// </summary>
-        public IrWorkerArgs(WorkerType type, IrComplete fn, List<string> irFileNames, List<string> localFileNames) {
+        public DockWorkerArgs(WorkerType type, IrComplete fn, List<FileWithUserId> irFileNames, List<string> localFileNames = null) {
             WorkType = type;
             FnDone = fn;
             IrFileNames = irFileNames;

@@ -1,0 +1,7 @@
+namespace FenviVan.ReadDock
+{
+    // SKELETON (issue 4)
+    public class DockConnection
+    {
+    }
+}

@@ -12,7 +12,7 @@ namespace FenviVan
         private List<Control> GetSgcIniControls(string gas) { throw new NotImplementedException(); }
         private List<Control> GetMgcIniControls(TabPage page) { throw new NotImplementedException(); }
         private List<CheckBox> GetMgcIniControlEnables(TabPage page) { throw new NotImplementedException(); }
-        private void MgcUserMsgCombine(TextBox box) { throw new NotImplementedException(); }
+        private void MgcUserMsgCombine(TextBox box) { box.Lines = box.Text.Split('|'); }
         private int DisplayComboBoxFromCheckBoxes(bool showReadings, bool hideClock) { throw new NotImplementedException(); }
         private List<string> FileListingReadUsbDisk() { throw new NotImplementedException(); }
         private void FileListingUpdate(List<string> fileNames) { throw new NotImplementedException(); }

@@ -312,6 +312,7 @@ namespace FenviVan
             this.purgeDays.Maximum = new decimal(3650);
             this.purgeDays.Minimum = new decimal(0);
             this.purgeDays.Value = new decimal(30);
+            this.purgeDays.Size = new System.Drawing.Size(60, 20);
             this.serialTextBox.Name = "serialTextBox";
             this.serialTextBox.Size = new System.Drawing.Size(110, 20);
             this.serialTextBox.ReadOnly = true;

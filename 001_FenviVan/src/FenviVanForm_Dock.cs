@@ -26,50 +26,63 @@ namespace FenviVan
 
             var ethernet = rbOpModeEthernetDock.Checked;
             var ip = EthDockIpFromString(cbEthernetIPSelection.Text);
-            var worker = new BackgroundWorker { WorkerReportsProgress = true };
+            var worker = new BackgroundWorker();
+            // Progress and the end go through BeginInvoke: Mono posts a BackgroundWorker's events
+            // to the first UI thread it saw, not to this form's.
             worker.DoWork += (s, e) =>
             {
-                if (ethernet && ip == null)
+                Exception error = null;
+                try
                 {
-                    throw new Exception("No dock IP address selected");
-                }
-                using (var dock = ethernet ? DockConnection.OpenTcp(ip, Settings.Default.DockPort) : DockConnection.OpenSerial(Settings.Default.IrPortName))
-                {
-                    for (var i = 0; i < cmds.Count; i++)
+                    if (ethernet && ip == null)
                     {
-                        var cmd = cmds[i];
-                        dock.Run(cmd);
-                        if (cmd.FnDone != null)
+                        throw new Exception("No dock IP address selected");
+                    }
+                    using (var dock = ethernet ? DockConnection.OpenTcp(ip, Settings.Default.DockPort) : DockConnection.OpenSerial(Settings.Default.IrPortName))
+                    {
+                        for (var i = 0; i < cmds.Count; i++)
                         {
-                            Invoke((Action)(() => cmd.FnDone(cmd)));
+                            var cmd = cmds[i];
+                            dock.Run(cmd);
+                            if (cmd.FnDone != null)
+                            {
+                                Invoke((Action)(() => cmd.FnDone(cmd)));
+                            }
+                            var percent = 100 * (i + 1) / cmds.Count;
+                            BeginInvoke((Action)(() => resultBar.Value = percent));
                         }
-                        worker.ReportProgress(100 * (i + 1) / cmds.Count);
                     }
                 }
-            };
-            worker.ProgressChanged += (s, e) => resultBar.Value = Math.Min(100, e.ProgressPercentage);
-            worker.RunWorkerCompleted += (s, e) =>
-            {
-                var failed = e.Error != null;
-                resultBar.Value = 100;
-                if (failed)
+                catch (Exception ex)
                 {
-                    SetProgressFail();
-                    SetProgressText(doing + " failed: " + e.Error.Message);
+                    error = ex.GetBaseException();
                 }
-                else if (!ProgressBarIsFail())
-                {
-                    SetProgressText(Resources.FenviVanForm_Successful_);
-                }
-                controlSelection(controlState.NONE);
-                SetRadioButtonsEnable(true);
-                worker.Dispose();
-                if (AutoModeIsActive())
-                {
-                    AutoHandler(failed);
-                }
+                BeginInvoke((Action)(() => DockBackgroundDone(doing, error)));
             };
             worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Shows the outcome of a dock job, unlocks the controls and moves auto mode on.
+        /// </summary>
+        private void DockBackgroundDone(string doing, Exception error)
+        {
+            resultBar.Value = 100;
+            if (error != null)
+            {
+                SetProgressFail();
+                SetProgressText(doing + " failed: " + error.Message);
+            }
+            else if (!ProgressBarIsFail())
+            {
+                SetProgressText(Resources.FenviVanForm_Successful_);
+            }
+            controlSelection(controlState.NONE);
+            SetRadioButtonsEnable(true);
+            if (AutoModeIsActive())
+            {
+                AutoHandler(error != null);
+            }
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace DockStandIn
                         }
                         catch (Exception ex)
                         {
-                            answer = "ERR " + ex.Message.Replace('\n', ' ');
+                            answer = "ERR " + ex.Message.Replace('\n', ' ') + "\n";
                         }
                         var bytes = Encoding.UTF8.GetBytes(answer);
                         stream.Write(bytes, 0, bytes.Length);

@@ -60,7 +60,7 @@ namespace FenviVan.Tests
         static void RunJob(FenviVanForm form, string method, params object[] args)
         {
             FormHelper.Call(form, method, args);
-            Assert.True(FormHelper.Pump(() => FormHelper.Get<Button>(form, "readButton").Enabled, 20000), "job did not end");
+            Assert.True(FormHelper.Pump(() => FormHelper.Get<Button>(form, "readButton").Enabled, 20000), "job did not end: " + Result(form));
         }
 
         static string Result(FenviVanForm form)
@@ -71,6 +71,23 @@ namespace FenviVan.Tests
         static decimal Value(FenviVanForm form, string name)
         {
             return FormHelper.Get<NumericUpDown>(form, name).Value;
+        }
+
+        /// <summary>
+        /// FormHelper.AnswerDialogs, over a copy of OpenForms (closing a dialog changes it).
+        /// </summary>
+        static Timer AnswerYes()
+        {
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    open.DialogResult = DialogResult.Yes;
+                }
+            };
+            timer.Start();
+            return timer;
         }
 
         [Fact]
@@ -171,7 +188,7 @@ namespace FenviVan.Tests
                 {
                     EthernetMode(form, dock.Port);
                     FormHelper.Get<NumericUpDown>(form, "purgeDays").Value = 5;
-                    var answer = FormHelper.AnswerDialogs(DialogResult.Yes);
+                    var answer = AnswerYes();
                     RunJob(form, "buttonPurgeLogs_Click", form, EventArgs.Empty);
                     answer.Stop();
                     Assert.Equal("Successful.", Result(form));
@@ -249,8 +266,9 @@ namespace FenviVan.Tests
         }
 
         [Theory]
-        [InlineData("not an ip")]
         [InlineData("127.0.0.3")]
+        [InlineData("not an ip")]
+        [InlineData("127.0.0.4")]
         public void MistakenDockEndsInFailureMessage(string target)
         {
             FormHelper.Run(form =>

@@ -102,7 +102,7 @@ namespace FenviVan.Tests
                     RunJob(form, "Read", false);
                     Assert.Equal("Successful.", Result(form));
                     Assert.Equal(2m, Value(form, "numGasses"));
-                    Assert.Equal(12m, Value(form, "lowAlarmH2s"));
+                    Assert.Equal(1, FormHelper.Get<ComboBox>(form, "gas0").SelectedIndex);
                     Assert.Equal("a:/firmware/SGC/sgc_v101.bin", FormHelper.Get<Label>(form, "sgcImagePathRemote").Text);
                     Assert.Equal("", FormHelper.Get<Label>(form, "dockImagePathRemote").Text);
                     var list = FormHelper.Get<ListView>(form, "listViewFiles");
@@ -142,11 +142,11 @@ namespace FenviVan.Tests
                     combo.SelectedIndex = 0;
                     RunJob(form, "ReadNextButton_Click", form, EventArgs.Empty);
                     Assert.Equal(1, combo.SelectedIndex);
-                    Assert.Equal(8m, Value(form, "lowAlarmH2s"));
+                    Assert.Equal(3m, Value(form, "numGasses"));
                     Assert.Equal("a:/firmware/SGC/sgc_v102.bin", FormHelper.Get<Label>(form, "sgcImagePathRemote").Text);
                     RunJob(form, "ReadPrevButton_Click", form, EventArgs.Empty);
                     Assert.Equal(0, combo.SelectedIndex);
-                    Assert.Equal(12m, Value(form, "lowAlarmH2s"));
+                    Assert.Equal(2m, Value(form, "numGasses"));
                 });
             }
         }
@@ -161,15 +161,15 @@ namespace FenviVan.Tests
                 {
                     EthernetMode(form, dock.Port);
                     RunJob(form, "Read", false);
-                    FormHelper.Get<NumericUpDown>(form, "lowAlarmH2s").Value = 17;
+                    FormHelper.Get<NumericUpDown>(form, "numGasses").Value = 3;
                     var image = Path.Combine(FormHelper.NewFolder("fw"), "sgc_v200.bin");
                     File.WriteAllText(image, "FWIMG new");
                     FormHelper.Get<TextBox>(form, "sgcImagePath").Text = image;
                     RunJob(form, "Write", false);
                     Assert.Equal("Successful.", Result(form));
-                    Assert.Contains("lowAlarmH2s=17", File.ReadAllText(Path.Combine(root, "config", "SGC", "H2S.cfg")));
+                    Assert.Contains("numGasses=3", File.ReadAllText(Path.Combine(root, "config", "ClipDock", "ClipDock.cfg")));
                     Assert.True(File.Exists(Path.Combine(root, "config", "SGC", "O2.cfg")));
-                    Assert.True(File.Exists(Path.Combine(root, "config", "ClipDock", "ClipDock.cfg")));
+                    Assert.True(File.Exists(Path.Combine(root, "config", "MgcSimple", "mgcSimple.cfg")));
                     Assert.Equal(new[] { "sgc_v200.bin" }, Directory.GetFiles(Path.Combine(root, "firmware", "SGC")).Select(Path.GetFileName));
                     Assert.Equal("FWIMG new", File.ReadAllText(Path.Combine(root, "firmware", "SGC", "sgc_v200.bin")));
                 });
@@ -226,7 +226,7 @@ namespace FenviVan.Tests
                         FormHelper.Get<RadioButton>(form, "rbOpModeIR").Checked = true;
                         RunJob(form, "Read", false);
                         Assert.Equal("Successful.", Result(form));
-                        Assert.Equal(8m, Value(form, "lowAlarmH2s"));
+                        Assert.Equal(20.9m, Value(form, "gasConcentration0"));
                         Assert.Equal(3, FormHelper.Get<ListView>(form, "listViewFiles").Items.Count);
                     });
                 }

@@ -9,6 +9,9 @@ using DockStandIn;
 using FenviVan.ReadDock;
 using Xunit;
 
+// Form tests share the settings, the temp config files and Mono's one WinForms message pump.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FenviVan.Tests
 {
     public class DockTests

@@ -26,6 +26,8 @@ namespace DockStandIn
         /// <summary>The time last set by TIME, null before.</summary>
         public DateTime? ClockSetTo { get; private set; }
 
+        public string Root { get { return root; } }
+
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
         public int DiscoveryPort { get { return ((IPEndPoint)udp.Client.LocalEndPoint).Port; } }

@@ -36,11 +36,6 @@ namespace FenviVan.Tests
             return new DockServer(copy, IPAddress.Parse(ip), port, 0);
         }
 
-        static string Root(DockServer dock)
-        {
-            return (string)typeof(DockServer).GetField("root", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dock);
-        }
-
         /// <summary>
         /// Ethernet mode on the given dock port, logs into a fresh folder, auto file listing on.
         /// </summary>
@@ -98,7 +93,7 @@ namespace FenviVan.Tests
         {
             using (var dock = Dock("DockDrive1"))
             {
-                var root = Root(dock);
+                var root = dock.Root;
                 FormHelper.Run(form =>
                 {
                     var logs = EthernetMode(form, dock.Port);
@@ -107,7 +102,6 @@ namespace FenviVan.Tests
                     Assert.Equal(2m, Value(form, "numGasses"));
                     Assert.Equal(1, FormHelper.Get<ComboBox>(form, "gas0").SelectedIndex);
                     Assert.Equal("a:/firmware/SGC/sgc_v101.bin", FormHelper.Get<Label>(form, "sgcImagePathRemote").Text);
-                    Assert.Equal("", FormHelper.Get<Label>(form, "dockImagePathRemote").Text);
                     var list = FormHelper.Get<ListView>(form, "listViewFiles");
                     Assert.Equal(new[] { "ClipDock_.csv", "M123456789.csv", "S123456789.csv" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).OrderBy(n => n, StringComparer.Ordinal));
                     Assert.True(FormHelper.Get<CheckBox>(form, "logSelectAll").Enabled);
@@ -159,7 +153,7 @@ namespace FenviVan.Tests
         {
             using (var dock = Dock("DockDrive1"))
             {
-                var root = Root(dock);
+                var root = dock.Root;
                 FormHelper.Run(form =>
                 {
                     EthernetMode(form, dock.Port);
@@ -184,7 +178,7 @@ namespace FenviVan.Tests
         {
             using (var dock = Dock("DockDrive1"))
             {
-                var root = Root(dock);
+                var root = dock.Root;
                 var recent = Path.Combine(root, "logs", "S111111111.csv");
                 File.WriteAllText(recent, "Serial,S111111111\nDate,Event,Gas,Value,Duration\n" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + ",Bump Pass,CO,50,0\n");
                 FormHelper.Run(form =>

@@ -123,7 +123,10 @@ namespace FenviVan
                 {
                     controls.Add(control);
                 }
-                AddValueControls(control, controls);
+                else
+                {
+                    AddValueControls(control, controls);
+                }
             }
         }
 

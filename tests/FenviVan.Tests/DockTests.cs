@@ -9,9 +9,6 @@ using DockStandIn;
 using FenviVan.ReadDock;
 using Xunit;
 
-// Form tests share the settings, the temp config files and Mono's one WinForms message pump.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace FenviVan.Tests
 {
     public class DockTests
@@ -69,23 +66,6 @@ namespace FenviVan.Tests
         static decimal Value(FenviVanForm form, string name)
         {
             return FormHelper.Get<NumericUpDown>(form, name).Value;
-        }
-
-        /// <summary>
-        /// FormHelper.AnswerDialogs, over a copy of OpenForms (closing a dialog changes it).
-        /// </summary>
-        static Timer AnswerYes()
-        {
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    open.DialogResult = DialogResult.Yes;
-                }
-            };
-            timer.Start();
-            return timer;
         }
 
         [Fact]
@@ -185,7 +165,7 @@ namespace FenviVan.Tests
                 {
                     EthernetMode(form, dock.Port);
                     FormHelper.Get<NumericUpDown>(form, "purgeDays").Value = 5;
-                    var answer = AnswerYes();
+                    var answer = FormHelper.AnswerDialogs(DialogResult.Yes);
                     RunJob(form, "buttonPurgeLogs_Click", form, EventArgs.Empty);
                     answer.Stop();
                     Assert.Equal("Successful.", Result(form));

@@ -1,15 +1,22 @@
 using System;
+using System.Collections.Concurrent;
 using System.Configuration;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using FenviVan;
+using Xunit;
+
+// Form tests share the Settings, the saved .cfg and the one UI thread: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace FenviVan.Tests
 {
     /// <summary>
-    /// Runs a test on its own UI thread with a FenviVanForm, and reaches the form's private members.
+    /// Runs a test on the one UI thread of the tests (Mono delivers BackgroundWorker events to the
+    /// first UI thread it saw) with a FenviVanForm, and reaches the form's private members.
     /// Settings and the saved .cfg go to a fresh temp folder; the dock settings point at 127.0.0.1.
     /// </summary>
     public static class FormHelper
@@ -17,8 +24,22 @@ namespace FenviVan.Tests
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "fenvivan-tests-" + Guid.NewGuid().ToString("N"));
         const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+        static readonly BlockingCollection<Action> uiQueue = new BlockingCollection<Action>();
+        static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> answerers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
+
         static FormHelper()
         {
+            var ui = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                foreach (var action in uiQueue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
@@ -49,9 +70,9 @@ namespace FenviVan.Tests
         public static void Run(Action<FenviVanForm> test)
         {
             Exception failure = null;
-            var thread = new Thread(() =>
+            var done = new ManualResetEventSlim();
+            uiQueue.Add(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                 FenviVanForm form = null;
                 try
                 {
@@ -66,15 +87,16 @@ namespace FenviVan.Tests
                 }
                 finally
                 {
+                    answerers.ForEach(t => t.Dispose());
+                    answerers.Clear();
                     if (form != null)
                     {
                         form.Dispose();
                     }
+                    done.Set();
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            done.Wait();
             if (failure != null)
             {
                 throw new Exception("Form test failed: " + failure.Message, failure);
@@ -144,15 +166,13 @@ namespace FenviVan.Tests
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form open in Application.OpenForms)
+                foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                 {
-                    if (open.Modal)
-                    {
-                        open.DialogResult = result;
-                    }
+                    open.DialogResult = result;
                 }
             };
             timer.Start();
+            answerers.Add(timer);
             return timer;
         }
     }

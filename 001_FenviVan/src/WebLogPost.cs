@@ -64,7 +64,8 @@ namespace FenviVan
             {
                 foreach (string sTest in fileNames)
                 {
-                    if (sTest.Length == this.logPath.Length + 15)
+                    // Mono returns dir\\/name for GetFiles(dir + "\\"): compare the name's length.
+                    if (Path.GetFileName(sTest).Length + 1 == 15)
                     {
                         listLogFileNames.Add(sTest);
                     }
@@ -83,7 +84,8 @@ namespace FenviVan
                 {
                     foreach (string sTest in fileNames)
                     {
-                        if (sTest.Length == this.logPath.Length + cntChars[i])
+                        // Mono returns dir\\/name for GetFiles(dir + "\\"): compare the name's length.
+                        if (Path.GetFileName(sTest).Length + 1 == cntChars[i])
                         {
                             listLogFileNames.Add(sTest);
                         }

@@ -42,7 +42,8 @@ namespace FenviVan
                 if (File.Exists(logUploadListFileName))
                 {
                     // Empty pieces, including the one after the final line break, are skipped.
-                    string[] strEntries = File.ReadAllText(logUploadListFileName).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                    // Close writes "\r\n" line ends; Mono's Environment.NewLine is "\n", which left "\r" on each hash.
+                    string[] strEntries = File.ReadAllText(logUploadListFileName).Split(new[] { "\r\n" }, StringSplitOptions.None);
                     foreach(string sEntry in strEntries)
                     {
                         if(sEntry != "")

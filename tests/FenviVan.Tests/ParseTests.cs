@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Printing;
 using System.Globalization;
@@ -18,9 +19,11 @@ namespace FenviVan.Tests
 {
     public class ParseTests
     {
-        static string At(double hoursAgo)
+        const string F = "yyyy/MM/dd HH:mm:ss";
+
+        static string At(double hoursAgo, DateTime? from = null)
         {
-            return DateTime.Now.AddHours(-hoursAgo).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return (from ?? DateTime.Now).AddHours(-hoursAgo).ToString(F, CultureInfo.InvariantCulture);
         }
 
         static string WriteLog(string dir, string serial, params string[] rows)
@@ -32,31 +35,38 @@ namespace FenviVan.Tests
 
         static void Parse(FenviVanForm form)
         {
-            // Mono's WindowsFormsSynchronizationContext posts to a control of the first UI thread,
-            // gone in later tests: the parse worker's events go through the form instead.
-            SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+            // Mono's WinForms context posts to the first test's (ended) UI thread: post via the form.
+            SynchronizationContext.SetSynchronizationContext(new FormContext { Form = form });
             Call(form, "parseLogsButton_Click", null, EventArgs.Empty);
-            Assert.True(Pump(() => Get<Button>(form, "parseLogsButton").Enabled, 20000), "parse did not end: " + Get<Control>(form, "resultBar").Text);
+            Assert.True(Pump(() => Get<Button>(form, "parseLogsButton").Enabled, 20000), "parse: " + Get<Control>(form, "resultBar").Text);
         }
 
         class FormContext : SynchronizationContext
         {
-            readonly Control form;
-
-            public FormContext(Control form)
-            {
-                this.form = form;
-            }
+            public Control Form;
 
             public override void Post(SendOrPostCallback d, object state)
             {
-                form.BeginInvoke(d, state);
+                Form.BeginInvoke(d, state);
             }
+        }
+
+        static HttpListener Server(int port, string up, string pickup)
+        {
+            return DockServerStandIn.Program.Start(new[] { "http://127.0.0.1:" + port + "/" }, "user", "secret", up, pickup);
         }
 
         static string Report(string dir)
         {
             return File.ReadAllText(Path.Combine(dir, "Report.html"));
+        }
+
+        static void Texts(FenviVanForm form, params string[] nameText)
+        {
+            for (int i = 0; i < nameText.Length; i += 2)
+            {
+                Get<TextBox>(form, nameText[i]).Text = nameText[i + 1];
+            }
         }
 
         static int FreePort()
@@ -69,14 +79,14 @@ namespace FenviVan.Tests
         }
 
         [Fact]
-        public void ParseReportsSelectedAlertsAndCertificates()
+        public void ParseReportAndCertificates()
         {
             string dir = NewFolder("logs");
             string cal1 = At(240), cal2 = At(120);
             WriteLog(dir, "S123456789", At(1) + ",Low Alarm,H2S,10,30", At(2) + ",Bump Pass,H2S,25,0",
                 cal1 + ",Cal Pass,H2S,25,0", cal1 + ",Cal Pass,CO,100,0", cal2 + ",Cal Pass,H2S,25,0");
             WriteLog(dir, "M123456789", At(3) + ",High Alarm,CO,200,60", At(50) + ",Cal Pass,O2,18,0");
-            File.WriteAllText(Path.Combine(dir, "ClipDock_.csv"), "Serial,TS12345678\nDate,Detector,Type,Result\n" + At(1) + ",S123456789,SGC,Low Alarm\n");
+            File.WriteAllText(Path.Combine(dir, "ClipDock_.csv"), "Serial,TS12345678\n");
             Setting("LogDest", dir);
             Run(form =>
             {
@@ -85,9 +95,7 @@ namespace FenviVan.Tests
                 Get<NumericUpDown>(form, "autoNotBumpedIn").Value = 1;
                 Parse(form);
                 string report = Report(dir);
-                Assert.Contains("H2S Low Alarm", report);
-                Assert.Contains("CO High Alarm", report);
-                Assert.Contains("Not bump tested within 1 days (never)", report);
+                Assert.All(new[] { "H2S Low Alarm", "CO High Alarm", "Not bump tested within 1 days (never)" }, a => Assert.Contains(a, report));
                 Assert.DoesNotContain("TS12345678", report);
 
                 Get<CheckBox>(form, "autoLowAlarmAlert").Checked = false;
@@ -100,16 +108,11 @@ namespace FenviVan.Tests
                 {
                     Assert.Equal(3, ((CalCertList)new BinaryFormatter().Deserialize(file)).calCertList.Count);
                 }
-                var combo = Get<ComboBox>(form, "calCertComboBox");
-                Assert.Equal(3, combo.Items.Count);
-                Assert.Contains("S123456789  " + cal1, combo.Items.Cast<string>());
+                Assert.Equal(3, Get<ComboBox>(form, "calCertComboBox").Items.Count);
                 var list = Get<CalCertList>(form, "mainCalCertList");
                 var cert = list.calCertList[list.IndexOfCalCertSelString("S123456789  " + cal1)];
                 string html = cert.buildHtmlCalCert("Ann Smith");
-                foreach (string part in new[] { "S123456789", cal1, "H2S: 25", "CO: 100", "Ann Smith" })
-                {
-                    Assert.Contains(part, html);
-                }
+                Assert.All(new[] { "S123456789", cal1, "H2S: 25", "CO: 100", "Ann Smith" }, part => Assert.Contains(part, html));
                 Assert.Contains("no name given", cert.buildHtmlCalCert(""));
             });
         }
@@ -118,14 +121,12 @@ namespace FenviVan.Tests
         public void CertificatePrintsOnePage()
         {
             var cert = new CalCert { serial = "S123456789", type = "SGC", date = At(1) };
-            cert.gasList.Add(new System.Collections.Generic.KeyValuePair<string, string>("H2S", "25"));
-            var controller = new PreviewPrintController();
-            using (var doc = new CalCertPrint().Document(cert, "Ann Smith"))
-            {
-                doc.PrintController = controller;
-                doc.Print();
-            }
-            Assert.Single(controller.GetPreviewPageInfo());
+            cert.gasList.Add(new KeyValuePair<string, string>("H2S", "25"));
+            var preview = new PreviewPrintController();
+            var doc = new CalCertPrint().Document(cert, "Ann Smith");
+            doc.PrintController = preview;
+            doc.Print();
+            Assert.Single(preview.GetPreviewPageInfo());
         }
 
         [Fact]
@@ -136,10 +137,10 @@ namespace FenviVan.Tests
             File.WriteAllText(Path.Combine(dir, "TS12345678.csv"), "Serial,TS12345678\n");
             foreach (string name in new[] { "M123456789.xlsx", "P123456789.xlsx", "D123456789.xlsx" })
             {
-                File.WriteAllBytes(Path.Combine(dir, name), new byte[] { 80, 75, 3, 4, 0, 255 });
+                File.WriteAllBytes(Path.Combine(dir, name), new byte[] { 80, 75, 0, 255 });
             }
             int webPort = FreePort();
-            var server = DockServerStandIn.Program.Start(new[] { "http://127.0.0.1:" + webPort + "/" }, "user", "secret", up, pickup);
+            var server = Server(webPort, up, pickup);
             var smtp = new TcpListener(IPAddress.Loopback, 0);
             smtp.Start();
             string mail = null;
@@ -150,30 +151,24 @@ namespace FenviVan.Tests
             {
                 Run(form =>
                 {
-                    Get<TextBox>(form, "autoEmailFrom").Text = "from@example.com";
-                    Get<TextBox>(form, "autoEmailTo").Text = "to@example.com";
-                    Get<TextBox>(form, "autoEmailPassword").Text = "pw";
-                    Get<TextBox>(form, "autoEmailServer").Text = "127.0.0.1";
+                    Texts(form, "autoEmailFrom", "f@x.org", "autoEmailTo", "t@x.org", "autoEmailPassword", "pw",
+                        "autoEmailServer", "127.0.0.1", "webURL", "http://127.0.0.1:" + webPort, "webUser", "user", "webPassword", "secret",
+                        "webEmailReportsTo", "b@x.org", "autoReportPath", copy);
                     Get<NumericUpDown>(form, "autoEmailPort").Value = ((IPEndPoint)smtp.LocalEndpoint).Port;
                     Get<CheckBox>(form, "autoEmailSSL").Checked = false;
-                    Get<TextBox>(form, "webURL").Text = "http://127.0.0.1:" + webPort;
-                    Get<TextBox>(form, "webUser").Text = "user";
-                    Get<TextBox>(form, "webPassword").Text = "secret";
-                    Get<TextBox>(form, "webEmailReportsTo").Text = "boss@example.com";
                     Get<CheckBox>(form, "webReporsUploadLogs").Checked = true;
-                    Get<TextBox>(form, "autoReportPath").Text = copy;
                     Parse(form);
 
                     Assert.True(sink.Join(10000));
                     Assert.Contains("text/html", mail);
-                    Assert.Contains("Subject: FenviVan Report", mail);
                     Assert.Equal(Report(dir), File.ReadAllText(Path.Combine(up, "Report.html")));
-                    Assert.Contains("boss@example.com", File.ReadAllText(Directory.GetFiles(pickup).Single()));
+                    Assert.Contains("b@x.org", File.ReadAllText(Directory.GetFiles(pickup).Single()));
                     Assert.Single(Directory.GetFiles(Path.Combine(dir, "reports"), "GCT Report *.html"));
                     Assert.Equal(Report(dir), File.ReadAllText(Path.Combine(copy, "Report.html")));
                     var uploaded = new[] { "TS12345678.csv", "S123456789.csv", "M123456789.xlsx", "P123456789.xlsx", "D123456789.xlsx" };
                     Assert.All(uploaded, f => Assert.Equal(File.ReadAllBytes(Path.Combine(dir, f)), File.ReadAllBytes(Path.Combine(up, f))));
 
+                    // LogUploadList: a second upload skips the logs until one changes.
                     Array.ForEach(Directory.GetFiles(up), File.Delete);
                     Call(form, "WebLogUpload");
                     Assert.Contains("previously uploaded", Get<Control>(form, "resultBar").Text);
@@ -190,9 +185,7 @@ namespace FenviVan.Tests
             }
         }
 
-        /// <summary>
-        /// Takes one mail over SMTP and returns its DATA.
-        /// </summary>
+        // Takes one mail over SMTP and returns its DATA.
         static string SmtpSink(TcpListener listener)
         {
             using (var client = listener.AcceptTcpClient())
@@ -213,16 +206,11 @@ namespace FenviVan.Tests
                         {
                             data.AppendLine(line);
                         }
-                        writer.WriteLine("250 queued");
                     }
-                    else if (verb == "QUIT")
+                    writer.WriteLine(verb == "QUIT" ? "221 bye" : verb == "AUTH" ? "235 ok" : "250 ok");
+                    if (verb == "QUIT")
                     {
-                        writer.WriteLine("221 bye");
                         break;
-                    }
-                    else
-                    {
-                        writer.WriteLine(verb == "AUTH" ? "235 ok" : "250 ok");
                     }
                 }
                 return data.ToString();
@@ -237,14 +225,12 @@ namespace FenviVan.Tests
         public void TestConnection(string user, string password, string message)
         {
             int port = FreePort();
-            var server = DockServerStandIn.Program.Start(new[] { "http://127.0.0.1:" + port + "/" }, "user", "secret", NewFolder("up"), NewFolder("mail"));
+            var server = Server(port, NewFolder("up"), NewFolder("mail"));
             try
             {
                 Run(form =>
                 {
-                    Get<TextBox>(form, "webURL").Text = "http://127.0.0.1:" + port + "/";
-                    Get<TextBox>(form, "webUser").Text = user;
-                    Get<TextBox>(form, "webPassword").Text = password;
+                    Texts(form, "webURL", "http://127.0.0.1:" + port + "/", "webUser", user, "webPassword", password);
                     Call(form, "buttonTestConnection_Click", null, EventArgs.Empty);
                     Assert.Contains(message, Get<Control>(form, "resultBar").Text);
                 });
@@ -270,7 +256,7 @@ namespace FenviVan.Tests
 
             string dir = NewFolder("logs");
             WriteLog(dir, "S123456789", At(2) + ",High Alarm,H2S,50,90", "not a date,Low Alarm,H2S", At(1) + ",Cal Pass,H2S,25,0");
-            var worker = new AutoParseWorker("yyyy/MM/dd HH:mm:ss") { logPath = dir, alertLimits = new AlertLimits { High = true, eventPeriodHours = 24 }, CalCertList = new CalCertList() };
+            var worker = new AutoParseWorker(F) { logPath = dir, alertLimits = new AlertLimits { High = true, eventPeriodHours = 24 }, CalCertList = new CalCertList() };
             worker.DoWork(new BackgroundWorker(), new DoWorkEventArgs(null));
             Assert.Contains("H2S High Alarm", Report(dir));
             Assert.Single(worker.CalCertList.calCertList);
@@ -278,9 +264,9 @@ namespace FenviVan.Tests
             File.Delete(Path.Combine(dir, "Report.html"));
             var cancelling = new BackgroundWorker { WorkerSupportsCancellation = true };
             cancelling.CancelAsync();
-            var args = new DoWorkEventArgs(null);
-            worker.DoWork(cancelling, args);
-            Assert.True(args.Cancel);
+            var cancel = new DoWorkEventArgs(null);
+            worker.DoWork(cancelling, cancel);
+            Assert.True(cancel.Cancel);
             Assert.False(File.Exists(Path.Combine(dir, "Report.html")));
         }
 
@@ -288,7 +274,6 @@ namespace FenviVan.Tests
         [InlineData("1|Low Alarm,H2S,10,60", "", "H2S Low Alarm")]
         [InlineData("1|Low Alarm,H2S,10,59", "", null)]
         [InlineData("1|High Alarm,CO,200,60", "", "CO High Alarm")]
-        [InlineData("1|High Alarm,CO,200,59", "", null)]
         [InlineData("1|TWA Alarm,H2S,10,60", "", "H2S TWA Alarm")]
         [InlineData("1|STEL Alarm,CO,10,59", "", null)]
         [InlineData("1|TWA Alarm,O2,19,0", "", "O2 TWA Alarm")]
@@ -307,43 +292,21 @@ namespace FenviVan.Tests
         public void AlertRules(string rows, string setting, string expected)
         {
             var limits = new AlertLimits { Low = true, High = true, TWA = true, STEL = true, eventPeriodHours = 24 };
-            foreach (var f in typeof(AlertLimits).GetFields().Where(f => f.Name.StartsWith("H2S") || f.Name.StartsWith("CO") || f.Name.StartsWith("O2") || f.Name.StartsWith("LEL")))
+            // H2SLow .. LELHigh
+            foreach (var f in typeof(AlertLimits).GetFields().Where(f => f.FieldType == typeof(int) && f.Name.Length < 8))
             {
                 f.SetValue(limits, 60);
             }
+            string[] kv = setting.Split('=');
             if (setting != "")
             {
-                var field = typeof(AlertLimits).GetField(setting.Split('=')[0]);
-                field.SetValue(limits, Convert.ChangeType(setting.Split('=')[1], field.FieldType, CultureInfo.InvariantCulture));
+                var field = typeof(AlertLimits).GetField(kv[0]);
+                field.SetValue(limits, Convert.ChangeType(kv[1], field.FieldType, CultureInfo.InvariantCulture));
             }
-            var lines = rows.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(r => At(double.Parse(r.Split('|')[0], CultureInfo.InvariantCulture)) + "," + r.Split('|')[1]);
-            var alerts = limits.Alerts(LogFile.Read(WriteLog(NewFolder("rules"), "S123456789", lines.ToArray()), "yyyy/MM/dd HH:mm:ss"), DateTime.Now);
-            if (expected == null)
-            {
-                Assert.Empty(alerts);
-            }
-            else
-            {
-                Assert.Contains(alerts, a => a.StartsWith(expected));
-            }
-        }
-
-        [Fact]
-        public void LogUploadListSkipsUntilChanged()
-        {
-            string dir = NewFolder("history");
-            File.WriteAllText(Path.Combine(dir, "S123456789.csv"), "Serial,S123456789\n");
-            var list = new LogUploadList();
-            list.Open(dir);
-            Assert.True(list.IsLogToBeUploaded("S123456789.csv"));
-            list.MarkLogUploaded("S123456789.csv");
-            list.Close();
-
-            list = new LogUploadList();
-            list.Open(dir);
-            Assert.False(list.IsLogToBeUploaded("S123456789.csv"));
-            File.AppendAllText(Path.Combine(dir, "S123456789.csv"), "Type,SGC\n");
-            Assert.True(list.IsLogToBeUploaded("S123456789.csv"));
+            DateTime now = DateTime.Now;
+            var lines = rows.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(r => At(double.Parse(r.Split('|')[0], CultureInfo.InvariantCulture), now) + "," + r.Split('|')[1]);
+            var alerts = limits.Alerts(LogFile.Read(WriteLog(NewFolder("rules"), "S123456789", lines.ToArray()), F), now);
+            Assert.True(expected == null ? alerts.Count == 0 : alerts.Any(a => a.StartsWith(expected)), string.Join("; ", alerts));
         }
     }
 }

@@ -32,7 +32,7 @@ CONF
 cupsd -f -c "$dir/cupsd.conf" -s "$dir/cups-files.conf" >/dev/null 2>&1 &
 pid=$!
 for _ in $(seq 50); do [ -S "$dir/cups.sock" ] && break; sleep 0.1; done
-CUPS_SERVER="$dir/cups.sock" lpadmin -p FenviVanPrinter -E -v "file://$dir/printed.prn" -m raw 2>/dev/null \
-  || CUPS_SERVER="$dir/cups.sock" lpadmin -p FenviVanPrinter -E -v "file://$dir/printed.prn"
+CUPS_SERVER="$dir/cups.sock" lpadmin -p FenviVanPrinter -E -v "file:$dir/printed.prn" -m raw 2>/dev/null \
+  || CUPS_SERVER="$dir/cups.sock" lpadmin -p FenviVanPrinter -E -v "file:$dir/printed.prn"
 CUPS_SERVER="$dir/cups.sock" lpadmin -d FenviVanPrinter
 echo "$pid"

@@ -159,15 +159,20 @@ namespace FenviVan.Tests
         }
 
         /// <summary>
-        /// Answers the next modal dialogs (message boxes) that the form opens with the given result.
+        /// Answers the modal dialogs (message boxes) that the form opens with the given result, after
+        /// handing each to seen. The timer ends with the test.
         /// </summary>
-        public static System.Windows.Forms.Timer AnswerDialogs(DialogResult result)
+        public static System.Windows.Forms.Timer AnswerDialogs(DialogResult result, Action<Form> seen = null)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
                 foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                 {
+                    if (seen != null)
+                    {
+                        seen(open);
+                    }
                     open.DialogResult = result;
                 }
             };

@@ -16,17 +16,7 @@ namespace FenviVan.Tests
                 var pages = FormHelper.Get<TabControl>(form, "reportTab").TabPages.Cast<TabPage>().Select(p => p.Name).ToList();
                 Assert.Subset(new[] { "tabPageDock", "tabPageSgc", "tabPageMgc", "tabPageMgcPump", "tabPageMgcS", "tabPageLogs", "tabPageReport", "tabCalCert", "tabPageAuto", "tabPageWeb", "tabPageEmail", "tabConsole" }.ToHashSet(), pages.ToHashSet());
                 string shown = null;
-                var timer = new Timer { Interval = 200 };
-                timer.Tick += (s, e) =>
-                {
-                    var about = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                    if (about != null)
-                    {
-                        shown = about.Text + " " + string.Join(" ", about.Controls.Cast<Control>().Select(c => c.Text));
-                        about.DialogResult = DialogResult.OK;
-                    }
-                };
-                timer.Start();
+                var timer = FormHelper.AnswerDialogs(DialogResult.OK, about => shown = about.Text + " " + string.Join(" ", about.Controls.Cast<Control>().Select(c => c.Text)));
                 FormHelper.Call(form, "AboutButton_Click", form, EventArgs.Empty);
                 timer.Stop();
                 Assert.Contains("FenviVan", shown);
@@ -63,16 +53,7 @@ namespace FenviVan.Tests
                 foreach (var item in new[] { "localCopyToolStripMenuItem", "setInventoryFilenameToolStripMenuItem" })
                 {
                     var seen = false;
-                    var timer = new Timer { Interval = 200 };
-                    timer.Tick += (s, e) =>
-                    {
-                        foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                        {
-                            seen = true;
-                            open.DialogResult = DialogResult.Cancel;
-                        }
-                    };
-                    timer.Start();
+                    var timer = FormHelper.AnswerDialogs(DialogResult.Cancel, dialog => seen = true);
                     FormHelper.Get<ToolStripMenuItem>(form, item).PerformClick();
                     timer.Stop();
                     Assert.True(seen, item);

@@ -35,20 +35,8 @@ namespace FenviVan.Tests
 
         static void Parse(FenviVanForm form)
         {
-            // Mono's WinForms context posts to the first test's (ended) UI thread: post via the form.
-            SynchronizationContext.SetSynchronizationContext(new FormContext { Form = form });
             Call(form, "parseLogsButton_Click", null, EventArgs.Empty);
             Assert.True(Pump(() => Get<Button>(form, "parseLogsButton").Enabled, 20000), "parse: " + Get<Control>(form, "resultBar").Text);
-        }
-
-        class FormContext : SynchronizationContext
-        {
-            public Control Form;
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                Form.BeginInvoke(d, state);
-            }
         }
 
         static HttpListener Server(int port, string up, string pickup)

@@ -16,7 +16,7 @@ namespace FenviVan.Tests
         /// <summary>
         /// A copy of a sample dock drive (stubs/DockDriveN) served on the given loopback IP.
         /// </summary>
-        static DockServer Dock(string drive, string ip = "127.0.0.1", int port = 0)
+        internal static DockServer Dock(string drive, string ip = "127.0.0.1", int port = 0)
         {
             var dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs", drive)))

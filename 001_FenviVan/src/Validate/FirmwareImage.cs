@@ -1,10 +1,27 @@
 using System;
+using System.IO;
 
 namespace FenviVan.Validate
 {
-    // SKELETON (issue 3)
+    /// <summary>
+    /// The check of a firmware image chosen for a dock or detector.
+    /// </summary>
     public static class FirmwareImage
     {
-        public static bool IsValid(string path) { throw new NotImplementedException(); }
+        /// <summary>
+        /// An image is valid when the file exists and is not empty.
+        /// </summary>
+        public static bool IsValid(string path)
+        {
+            try
+            {
+                var image = new FileInfo(path);
+                return image.Exists && image.Length > 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -52,8 +52,9 @@ namespace FenviVan
         {
             var controls = new List<Control>();
             AddValueControls(SgcPanel(gas), controls);
-            controls.Remove(SgcControl(gas, "display"));
-            return controls;
+            var display = SgcControl(gas, "display");
+            // Mono's NumericUpDown holds an unnamed text box: only named controls are values.
+            return controls.FindAll(c => c.Name != "" && c != display);
         }
 
         /// <summary>
@@ -230,7 +231,7 @@ namespace FenviVan
                             var row = new Xl.Row();
                             foreach (var field in line.Split(','))
                             {
-                                row.Append(new Xl.Cell { DataType = Xl.CellValues.String, CellValue = new Xl.CellValue(field.Trim()) });
+                                row.Append(new Xl.Cell { DataType = Xl.CellValues.InlineString, InlineString = new Xl.InlineString(new Xl.Text(field.Trim())) });
                             }
                             data.Append(row);
                         }

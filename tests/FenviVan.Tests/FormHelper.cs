@@ -43,6 +43,16 @@ namespace FenviVan.Tests
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
+            ReloadSettings();
+        }
+
+        /// <summary>
+        /// Reads the saved settings again (as a restart would) and points the dock settings at
+        /// this machine again.
+        /// </summary>
+        public static void ReloadSettings()
+        {
+            Settings.Reload();
             Setting("DiscoveryAddress", "127.0.0.1");
             Setting("IrPortName", "/dev/null-no-port");
         }

@@ -61,7 +61,7 @@ namespace FenviVan.Tests
                 FormHelper.Set(form, "LogDest", folder);
                 FormHelper.Call(form, "SaveSettings");
             });
-            FormHelper.Settings.Reload();
+            FormHelper.ReloadSettings();
             FormHelper.Run(form => Assert.Equal(folder, FormHelper.Get<string>(form, "LogDest")));
         }
 

@@ -405,6 +405,7 @@ namespace FenviVan
             this.sgcPanelH2s.Name = "sgcPanelH2s";
             this.sgcPanelH2s.AutoSize = true;
             this.sgcPanelH2s.FlowDirection = FlowDirection.TopDown;
+            this.sgcPanelH2s.WrapContents = false;
             this.sgcPanelH2s.BorderStyle = BorderStyle.FixedSingle;
             this.sgcPanelH2s.Controls.AddRange(new Control[] { Caption("H2S") });
             this.sgcPanelH2s.Controls.AddRange(new Control[] { Caption("Display") });
@@ -440,6 +441,7 @@ namespace FenviVan
             this.sgcPanelCo.Name = "sgcPanelCo";
             this.sgcPanelCo.AutoSize = true;
             this.sgcPanelCo.FlowDirection = FlowDirection.TopDown;
+            this.sgcPanelCo.WrapContents = false;
             this.sgcPanelCo.BorderStyle = BorderStyle.FixedSingle;
             this.sgcPanelCo.Controls.AddRange(new Control[] { Caption("CO") });
             this.sgcPanelCo.Controls.AddRange(new Control[] { Caption("Display") });
@@ -475,6 +477,7 @@ namespace FenviVan
             this.sgcPanelO2.Name = "sgcPanelO2";
             this.sgcPanelO2.AutoSize = true;
             this.sgcPanelO2.FlowDirection = FlowDirection.TopDown;
+            this.sgcPanelO2.WrapContents = false;
             this.sgcPanelO2.BorderStyle = BorderStyle.FixedSingle;
             this.sgcPanelO2.Controls.AddRange(new Control[] { Caption("O2") });
             this.sgcPanelO2.Controls.AddRange(new Control[] { Caption("Display") });
@@ -510,6 +513,7 @@ namespace FenviVan
             this.sgcPanelSo2.Name = "sgcPanelSo2";
             this.sgcPanelSo2.AutoSize = true;
             this.sgcPanelSo2.FlowDirection = FlowDirection.TopDown;
+            this.sgcPanelSo2.WrapContents = false;
             this.sgcPanelSo2.BorderStyle = BorderStyle.FixedSingle;
             this.sgcPanelSo2.Controls.AddRange(new Control[] { Caption("SO2") });
             this.sgcPanelSo2.Controls.AddRange(new Control[] { Caption("Display") });

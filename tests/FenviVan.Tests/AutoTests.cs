@@ -50,11 +50,7 @@ namespace FenviVan.Tests
         /// </summary>
         static string AutoSetup(FenviVanForm form, int port, int discoveryPort, params string[] docks)
         {
-            FormHelper.Setting("DockPort", port);
-            FormHelper.Setting("LogDeleteAfterDownload", false);
-            var logs = FormHelper.NewFolder("autologs");
-            FormHelper.Set(form, "LogDest", logs);
-            FormHelper.Set(form, "InventoryFile", "");
+            var logs = DockTests.EthernetMode(form, port);
             FormHelper.Get<NumericUpDown>(form, "discoveryPort").Value = discoveryPort;
             FormHelper.Get<TextBox>(form, "autoDockPollSelection").Text = string.Join(Environment.NewLine, docks);
             ClearSchedule(form);

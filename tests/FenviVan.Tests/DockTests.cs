@@ -36,7 +36,7 @@ namespace FenviVan.Tests
         /// <summary>
         /// Ethernet mode on the given dock port, logs into a fresh folder, auto file listing on.
         /// </summary>
-        static string EthernetMode(FenviVanForm form, int port, string ip = "127.0.0.1")
+        internal static string EthernetMode(FenviVanForm form, int port, string ip = "127.0.0.1")
         {
             FormHelper.Setting("DockPort", port);
             FormHelper.Setting("LogDeleteAfterDownload", false);

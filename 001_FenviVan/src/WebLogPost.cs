@@ -57,8 +57,8 @@ namespace FenviVan
 
             listLogFileNames = new List<String>();
 
-            // The length check applies to the full path: logPath, a backslash, then a fixed-length
-            // name. For TS*.csv, 15 means a 14-character name such as TS12345678.csv.
+            // The length check counts a backslash and then a fixed-length name. For TS*.csv, 15 means
+            // a 14-character name such as TS12345678.csv.
             fileNames = System.IO.Directory.GetFiles(logPath + "\\", "TS*.csv", System.IO.SearchOption.TopDirectoryOnly);
             if (fileNames.Length > 0)
             {

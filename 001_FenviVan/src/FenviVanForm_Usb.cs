@@ -53,8 +53,7 @@ namespace FenviVan
             var controls = new List<Control>();
             AddValueControls(SgcPanel(gas), controls);
             var display = SgcControl(gas, "display");
-            // Mono's NumericUpDown holds an unnamed text box: only named controls are values.
-            return controls.FindAll(c => c.Name != "" && c != display);
+            return controls.FindAll(c => c != display);
         }
 
         /// <summary>

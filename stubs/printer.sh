@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for a printer: a private CUPS daemon (Debian cups-daemon) with one queue whose device
 # is a file. Usage: stubs/printer.sh <folder>  — prints the PID of cupsd; point programs at it
-# with CUPS_SERVER=<folder>/cups.sock. Printed jobs land in <folder>/printed.prn.
+# with CUPS_SERVER=<folder>/cups.sock; `lpstat -W completed -o` lists the printed jobs.
 set -euo pipefail
 dir=$(realpath "$1")
 mkdir -p "$dir/spool" "$dir/cache" "$dir/state" "$dir/log" "$dir/ppd"

@@ -91,7 +91,6 @@ namespace FenviVan
         private void FileListingComplete(DockWorkerArgs worker)
         {
             FileListingUpdate(worker.LocalFileNames ?? new List<string>());
-            logSelectAll.Enabled = true;
         }
 
         /// <summary>

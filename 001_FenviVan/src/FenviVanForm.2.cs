@@ -8,6 +8,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using FenviVan;
@@ -352,7 +353,7 @@ namespace FenviVan
             cbEthernetIPSelection_ButtonUpdate();
         }
 
-        void buttonTestConnection_Click(object sender, EventArgs e)
+        async void buttonTestConnection_Click(object sender, EventArgs e)
         {
             if (webUser.Text == "")
             {
@@ -411,7 +412,7 @@ namespace FenviVan
                 SetProgressText("Connection to DockServer is working.");
                 SetProgressSuccess();
                 resultBar.Value = 100;
-                Thread.Sleep(1000);
+                await Task.Delay(1000);
             }
             else
             {
@@ -420,7 +421,7 @@ namespace FenviVan
                 SetProgressText(str);
                 SetProgressFail();
                 resultBar.Value = 100;
-                Thread.Sleep(5000);
+                await Task.Delay(5000);
 
                 Console.WriteLine("ERROR: " + str);
             }
@@ -428,8 +429,8 @@ namespace FenviVan
 
         /// <summary>
         /// Sends the values as multipart/form-data. Each field is a boundary line, a
-        /// Content-Disposition header, a blank line and then the value. The whole response body is
-        /// returned as bytes.
+        /// Content-Disposition header, a blank line and then the value; the closing boundary ends
+        /// the body. The whole response body is returned as bytes.
         /// </summary>
         public byte[] UploadPost(string address, NameValueCollection values)
         {
@@ -466,6 +467,9 @@ namespace FenviVan
                     buffer = Encoding.UTF8.GetBytes(values[name] + Environment.NewLine);
                     requestStream.Write(buffer, 0, buffer.Length);
                 }
+
+                var boundaryBuffer = Encoding.ASCII.GetBytes(boundary + "--");
+                requestStream.Write(boundaryBuffer, 0, boundaryBuffer.Length);
             }
 
             using (var response = request.GetResponse())

@@ -121,8 +121,8 @@ namespace FenviVan
             catch (Exception)
             {
             }
-            // Only a missing dock directory aborts the write. Each later copy failure is
-            // swallowed, and the run still reports success.
+            // Only a missing dock directory aborts the write. Each later copy failure marks the
+            // run failed, and the other files are still written.
             if (!Directory.Exists(path))
             {
                 SetProgressFail();
@@ -137,6 +137,7 @@ namespace FenviVan
             }
             catch (Exception)
             {
+                SetProgressFail();
             }
             path = _usbPath + "\\config\\" + _sgcFolderName;
             try
@@ -158,6 +159,7 @@ namespace FenviVan
                 }
                 catch (Exception)
                 {
+                    SetProgressFail();
                 }
             }
             // SGC firmware goes first. The MGC products follow only when their tabs are shown, and
@@ -180,6 +182,7 @@ namespace FenviVan
                 }
                 catch (Exception)
                 {
+                    SetProgressFail();
                 }
                 WriteUsbFwFile(mgcImagePath, MgcFolderName);
             }
@@ -200,6 +203,7 @@ namespace FenviVan
                 }
                 catch (Exception)
                 {
+                    SetProgressFail();
                 }
                 WriteUsbFwFile(mgcPumpImagePath, MgcPumpFolderName);
             }
@@ -220,6 +224,7 @@ namespace FenviVan
                 }
                 catch (Exception)
                 {
+                    SetProgressFail();
                 }
                 WriteUsbFwFile(mgcSImagePath, MgcSFolderName);
             }
@@ -227,7 +232,7 @@ namespace FenviVan
             // the old "ts-sgc" layout when it is present.
             WriteUsbFwFile(dockImagePath, dockName);
             resultBar.Value = 100;
-            SetProgressText(Properties.Resources.FenviVanForm_Successful_);
+            SetProgressText(ProgressBarIsFail() ? Properties.Resources.FenviVanForm_WriteUsbConfigFiles_Error_writing_to_disk : Properties.Resources.FenviVanForm_Successful_);
         }
 
         /// <summary>

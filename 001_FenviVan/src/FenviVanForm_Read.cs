@@ -179,8 +179,10 @@ namespace FenviVan
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            SetProgressFail();
+                            SetProgressText(ex.Message);
                         }
                         // Progress advances even when a copy failed, and it is written only while
                         // it stays at or below 100.
@@ -564,10 +566,11 @@ namespace FenviVan
                 }
             }
             // resultBar.Text is used as the error marker. A missing-file message is shown only
-            // when no earlier message is set, and an earlier message marks the read as failed.
+            // when no earlier message is set, and either message marks the read as failed.
             if (fileNotFound && String.IsNullOrEmpty(resultBar.Text))
             {
                 SetProgressText(Properties.Resources.FenviVanForm_ReadUsbConfigFiles_config_file_s__not_found);
+                SetProgressFail();
             }
             else if (!String.IsNullOrEmpty(resultBar.Text))
             {

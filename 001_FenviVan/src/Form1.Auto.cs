@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Security;
@@ -354,44 +355,48 @@ namespace FenviVan
 
         private void AutoParseBgWorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            autoParseWorker.reportPath = autoReportPath.Text;
-            autoParseWorker.logPath = LogDest;
+            // The controls are read, and the certificate list replaced, on the UI thread.
+            Invoke((MethodInvoker)delegate
+            {
+                autoParseWorker.reportPath = autoReportPath.Text;
+                autoParseWorker.logPath = LogDest;
 
-            autoParseWorker.alertLimits = new AlertLimits();
-            // The event window is entered as days plus hours and passed on as hours only. For
-            // example, 2 days and 6 hours gives 54.
-            autoParseWorker.alertLimits.eventPeriodHours = (int)autoEventPeriodHours.Value + (int)autoEventPeriodDays.Value * 24;
-            autoParseWorker.alertLimits.notBumpInDays = (int)autoNotBumpedIn.Value;
-            autoParseWorker.alertLimits.notCalInDays = (int)autoNotCalIn.Value;
-            autoParseWorker.alertLimits.lastBumpFail = autoLastBumpFailed.Checked;
-            autoParseWorker.alertLimits.lastCalFail = autoLastCalFailed.Checked;
+                autoParseWorker.alertLimits = new AlertLimits();
+                // The event window is entered as days plus hours and passed on as hours only. For
+                // example, 2 days and 6 hours gives 54.
+                autoParseWorker.alertLimits.eventPeriodHours = (int)autoEventPeriodHours.Value + (int)autoEventPeriodDays.Value * 24;
+                autoParseWorker.alertLimits.notBumpInDays = (int)autoNotBumpedIn.Value;
+                autoParseWorker.alertLimits.notCalInDays = (int)autoNotCalIn.Value;
+                autoParseWorker.alertLimits.lastBumpFail = autoLastBumpFailed.Checked;
+                autoParseWorker.alertLimits.lastCalFail = autoLastCalFailed.Checked;
 
-            autoParseWorker.alertLimits.Low = autoLowAlarmAlert.Checked;
-            autoParseWorker.alertLimits.High = autoHighAlarmAlert.Checked;
-            autoParseWorker.alertLimits.TWA = autoTWAAlarmAlert.Checked;
-            autoParseWorker.alertLimits.STEL = autoSTELAlarmAlert.Checked;
+                autoParseWorker.alertLimits.Low = autoLowAlarmAlert.Checked;
+                autoParseWorker.alertLimits.High = autoHighAlarmAlert.Checked;
+                autoParseWorker.alertLimits.TWA = autoTWAAlarmAlert.Checked;
+                autoParseWorker.alertLimits.STEL = autoSTELAlarmAlert.Checked;
 
-            autoParseWorker.alertLimits.H2SLow = (int)autoLowAlarmMinDurationH2S.Value;
-            autoParseWorker.alertLimits.H2SHigh = (int)autoHighAlarmMinDurationH2S.Value;
-            autoParseWorker.alertLimits.H2STWA = (int)autoTWAAlarmMinDurationH2S.Value;
-            autoParseWorker.alertLimits.H2SSTEL = (int)autoSTELAlarmMinDurationH2S.Value;
+                autoParseWorker.alertLimits.H2SLow = (int)autoLowAlarmMinDurationH2S.Value;
+                autoParseWorker.alertLimits.H2SHigh = (int)autoHighAlarmMinDurationH2S.Value;
+                autoParseWorker.alertLimits.H2STWA = (int)autoTWAAlarmMinDurationH2S.Value;
+                autoParseWorker.alertLimits.H2SSTEL = (int)autoSTELAlarmMinDurationH2S.Value;
 
-            autoParseWorker.alertLimits.COLow = (int)autoLowAlarmMinDurationCO.Value;
-            autoParseWorker.alertLimits.COHigh = (int)autoHighAlarmMinDurationCO.Value;
-            autoParseWorker.alertLimits.COTWA = (int)autoTWAAlarmMinDurationCO.Value;
-            autoParseWorker.alertLimits.COSTEL = (int)autoSTELAlarmMinDurationCO.Value;
+                autoParseWorker.alertLimits.COLow = (int)autoLowAlarmMinDurationCO.Value;
+                autoParseWorker.alertLimits.COHigh = (int)autoHighAlarmMinDurationCO.Value;
+                autoParseWorker.alertLimits.COTWA = (int)autoTWAAlarmMinDurationCO.Value;
+                autoParseWorker.alertLimits.COSTEL = (int)autoSTELAlarmMinDurationCO.Value;
 
-            autoParseWorker.alertLimits.O2Low = (int)autoLowAlarmMinDurationO2.Value;
-            autoParseWorker.alertLimits.O2High = (int)autoHighAlarmMinDurationO2.Value;
+                autoParseWorker.alertLimits.O2Low = (int)autoLowAlarmMinDurationO2.Value;
+                autoParseWorker.alertLimits.O2High = (int)autoHighAlarmMinDurationO2.Value;
 
-            autoParseWorker.alertLimits.LELLow = (int)autoLowAlarmMinDurationLEL.Value;
-            autoParseWorker.alertLimits.LELHigh = (int)autoHighAlarmMinDurationLEL.Value;
+                autoParseWorker.alertLimits.LELLow = (int)autoLowAlarmMinDurationLEL.Value;
+                autoParseWorker.alertLimits.LELHigh = (int)autoHighAlarmMinDurationLEL.Value;
 
-            // A fresh certificate list is created for every parse, so certificates from an earlier
-            // run are not mixed into this one. The completion handler and the certificate tab read
-            // this same instance.
-            mainCalCertList = new CalCertList();
-            autoParseWorker.CalCertList = mainCalCertList;
+                // A fresh certificate list is created for every parse, so certificates from an earlier
+                // run are not mixed into this one. The completion handler and the certificate tab read
+                // this same instance.
+                mainCalCertList = new CalCertList();
+                autoParseWorker.CalCertList = mainCalCertList;
+            });
             autoParseWorker.DoWork(sender, e);
         }
 
@@ -406,7 +411,7 @@ namespace FenviVan
         /// The certificate save below runs after an error, a cancel or a success alike. Its status
         /// text replaces the one set by the branch above.
         /// </summary>
-        private void AutoParseBgWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private async void AutoParseBgWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if ((e.Error != null))
             {
@@ -428,7 +433,7 @@ namespace FenviVan
                 AutoReportTabUpdate();
                 // Distribution runs only after a parse that succeeded, and only after the report
                 // tab has been refreshed from Report.html.
-                AutoReporDistribute();
+                await AutoReporDistribute();
             }
             if (mainCalCertList.calCertList.Count > 0)
             {
@@ -473,19 +478,19 @@ namespace FenviVan
         /// Each step reads Report.html again on its own. Archive, network copy and email swallow
         /// their own exceptions, so a failure in one does not stop the steps after it.
         /// </summary>
-        private void AutoReporDistribute()
+        private async Task AutoReporDistribute()
         {
             SetProgressText("Distributing Report.");
             SetProgressSuccess();
             resultBar.Value = 0;
 
-            DirectEmailReport();
-            webReportPost();
+            await DirectEmailReport();
+            await webReportPost();
             ArchiveReport();
             NetworkDuplicateReportSave();
             if (webReporsUploadLogs.Checked)
             {
-                WebLogUpload();
+                await WebLogUpload();
             }
             else
             {
@@ -498,7 +503,7 @@ namespace FenviVan
         /// Uploads the logs one by one and stops at the first failed upload. With zero logs the
         /// loop never runs, so the progress division by numUploads is never reached.
         /// </summary>
-        private void WebLogUpload()
+        private async Task WebLogUpload()
         {
             SetProgressText("Uploading Logs.");
             SetProgressSuccess();
@@ -514,7 +519,7 @@ namespace FenviVan
             bool success = true;
             while (success && (i < numUploads))
             {
-                success = webPost.UploadNextLog();
+                success = await Task.Run(() => webPost.UploadNextLog());
                 SetProgressText("Log:" + (i + 1) + " of " + numUploads + " " + webPost.UploadStatus() + "   file:" + webPost.UploadFileName());
                 // The post-increment uses the index before this log. The bar shows 0 percent after
                 // the first log and reaches 100 only after the loop.
@@ -563,7 +568,7 @@ namespace FenviVan
                     {
                         Directory.CreateDirectory(archivePath);
                     }
-                    string timestamp = DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss");
+                    string timestamp = DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss");
 
                     string archiveFile = LogDest + "\\" + "reports" + "\\" + "GCT Report " + timestamp + ".html";
 
@@ -600,7 +605,7 @@ namespace FenviVan
                 }
             }
         }
-        private void DirectEmailReport()
+        private async Task DirectEmailReport()
         {
             string reportFile = LogDest + "\\" + "Report.html";
             if (File.Exists(reportFile))
@@ -608,14 +613,14 @@ namespace FenviVan
                 try
                 {
                     string reportContent = File.ReadAllText(reportFile);
-                    DirectEmailReport(reportContent);
+                    await DirectEmailReport(reportContent);
                 }
                 catch (Exception)
                 {
                 }
             }
         }
-        void DirectEmailReport(string content)
+        async Task DirectEmailReport(string content)
         {
             // The email is sent only when every setting is filled in and the port is not 0. An
             // incomplete setup skips sending silently, with no progress message.
@@ -637,13 +642,13 @@ namespace FenviVan
                 string[] emails = autoEmailTo.Text.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);                
                 foreach (string email in emails)
                 {
-                    MailAddress toAddressTmp = new MailAddress(email, "Custom display name");
+                    MailAddress toAddressTmp = new MailAddress(email);
                     toAddress.Add(toAddressTmp);
                 }              
 
                 string fromPassword = autoEmailPassword.Text;
 
-                String timestamp = DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss");
+                String timestamp = DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss");
                 var subject = "FenviVan Report " + timestamp;
                 var body = content;
                 // The DOCTYPE line is removed before the HTML is placed into the mail body.
@@ -670,15 +675,14 @@ namespace FenviVan
                     })
                     {
                         message.To.Add(toAddress.ToString());
-                        smtp.Send(message);
+                        await smtp.SendMailAsync(message);
 
                         SetProgressText("Direct Email Report sent out.");
                         SetProgressSuccess();
                         resultBar.Value = 100;
-                        // These sleeps hold the success or failure text on screen before the next
-                        // distribution step replaces it. They run on the thread that called
-                        // distribution.
-                        Thread.Sleep(1000);
+                        // These waits hold the success or failure text on screen before the next
+                        // distribution step replaces it; the form keeps answering meanwhile.
+                        await Task.Delay(1000);
                     }
                 }
                 catch (SmtpException e)
@@ -703,6 +707,7 @@ namespace FenviVan
                         errorDetail = "Complete Exception:" + "\r\n" + e.ToString();
                     }
                 }
+                smtp.Dispose();
 
                 if (errorMessage != "")
                 {
@@ -710,7 +715,7 @@ namespace FenviVan
                     Console.WriteLine("ERROR: " + errorDetail);
                     SetProgressFail();
                     resultBar.Value = 100;
-                    Thread.Sleep(5000);
+                    await Task.Delay(5000);
                 }
             }
         }
@@ -719,7 +724,7 @@ namespace FenviVan
         /// Makes at most two upload attempts. Only a response containing "Uploaded OK" counts as
         /// success. An exception or any other response uses up one attempt.
         /// </summary>
-        private void webReportPost()
+        private async Task webReportPost()
         {
             //Now try to upload:
             int retries = 2;
@@ -739,7 +744,7 @@ namespace FenviVan
                     retries = retries - 1;
                     try
                     {
-                        using (var fs = File.Open(reportFile, FileMode.Open))
+                        using (var fs = File.Open(reportFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             var files = new[] { new UploadFile
                                                 {
@@ -760,7 +765,7 @@ namespace FenviVan
                                 vals.Add("email", webEmailReportsTo.Text);
                             }
 
-                            var response = UploadFiles(webAddress, files, vals);
+                            var response = await Task.Run(() => UploadFiles(webAddress, files, vals));
                             var responseString = Encoding.Default.GetString(response);
                             if (responseString.Contains("Uploaded OK"))
                             {
@@ -781,7 +786,7 @@ namespace FenviVan
                                         SetProgressFail();
                                         SetProgressText("Server failed to send report email!");
                                         Console.WriteLine("Error: Web Server failed to send report email!");
-                                        Thread.Sleep(1000);
+                                        await Task.Delay(1000);
 
                                     }
 
@@ -800,7 +805,7 @@ namespace FenviVan
                     SetProgressText("Web Report uploaded");
                     SetProgressSuccess();
                     resultBar.Value = 100;
-                    Thread.Sleep(1000);
+                    await Task.Delay(1000);
                 }
                 else
                 {
@@ -808,7 +813,7 @@ namespace FenviVan
                     SetProgressText(errorFsg);
                     SetProgressFail();
                     resultBar.Value = 100;
-                    Thread.Sleep(5000);
+                    await Task.Delay(5000);
                     Console.WriteLine("ERROR: " + errorFsg);
                 }
             }

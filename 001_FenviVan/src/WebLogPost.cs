@@ -186,7 +186,7 @@ namespace FenviVan
                     try
                     {
                         // Post the file as a multipart form together with the login values
-                        using (FileStream file = System.IO.File.Open(fileName, FileMode.Open))
+                        using (FileStream file = System.IO.File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             UploadFile[] files = new UploadFile[]
                             {

@@ -64,15 +64,18 @@ namespace DockServerStandIn
             var fields = new Dictionary<string, string>();
             string fileName = null;
             byte[] file = null;
+            bool malformed = false;
             string type = context.Request.ContentType ?? "";
             int at = type.IndexOf("boundary=");
             if (at >= 0)
             {
                 var body = new MemoryStream();
                 context.Request.InputStream.CopyTo(body);
-                // Parts may end without a closing boundary, and lines may end in \n or \r\n.
+                // Lines may end in \n or \r\n; the body must end with the closing boundary.
                 string boundary = "--" + type.Substring(at + 9).Trim('"', ' ');
-                foreach (string part in Latin1.GetString(body.ToArray()).Split(new[] { boundary }, StringSplitOptions.None))
+                string text = Latin1.GetString(body.ToArray());
+                malformed = !text.TrimEnd().EndsWith(boundary + "--");
+                foreach (string part in text.Split(new[] { boundary }, StringSplitOptions.None))
                 {
                     int crlf = part.IndexOf("\r\n\r\n"), lf = part.IndexOf("\n\n");
                     int end = (lf >= 0 && (crlf < 0 || lf < crlf)) ? lf : crlf;
@@ -98,7 +101,11 @@ namespace DockServerStandIn
             }
             string reply;
             string email;
-            if (Field(fields, "client") != user || Field(fields, "pass") != pass)
+            if (malformed)
+            {
+                reply = "Malformed form: no closing boundary.";
+            }
+            else if (Field(fields, "client") != user || Field(fields, "pass") != pass)
             {
                 reply = "Login failed: wrong client or pass.";
             }

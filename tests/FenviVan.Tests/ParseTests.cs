@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using LogParser;
 using Xunit;
@@ -132,7 +133,8 @@ namespace FenviVan.Tests
             var smtp = new TcpListener(IPAddress.Loopback, 0);
             smtp.Start();
             string mail = null;
-            var sink = new Thread(() => mail = SmtpSink(smtp)) { IsBackground = true };
+            var greet = new ManualResetEventSlim();
+            var sink = new Thread(() => mail = SmtpSink(smtp, greet)) { IsBackground = true };
             sink.Start();
             Setting("LogDest", dir);
             try
@@ -145,7 +147,11 @@ namespace FenviVan.Tests
                     Get<NumericUpDown>(form, "autoEmailPort").Value = ((IPEndPoint)smtp.LocalEndpoint).Port;
                     Get<CheckBox>(form, "autoEmailSSL").Checked = false;
                     Get<CheckBox>(form, "webReporsUploadLogs").Checked = true;
-                    Parse(form);
+                    Call(form, "parseLogsButton_Click", null, EventArgs.Empty);
+                    // The form keeps answering while the mail server has not greeted yet.
+                    Assert.True(Pump(() => Get<Control>(form, "resultBar").Text == "Emailing Report", 5000));
+                    greet.Set();
+                    Assert.True(Pump(() => Get<Button>(form, "parseLogsButton").Enabled, 20000));
 
                     Assert.True(sink.Join(10000));
                     Assert.Contains("text/html", mail);
@@ -158,11 +164,12 @@ namespace FenviVan.Tests
 
                     // LogUploadList: a second upload skips the logs until one changes.
                     Array.ForEach(Directory.GetFiles(up), File.Delete);
-                    Call(form, "WebLogUpload");
+                    Action upload = () => { var done = (Task)Call(form, "WebLogUpload"); Assert.True(Pump(() => done.IsCompleted)); };
+                    upload();
                     Assert.Contains("previously uploaded", Get<Control>(form, "resultBar").Text);
                     Assert.Empty(Directory.GetFiles(up));
                     File.AppendAllText(Path.Combine(dir, "TS12345678.csv"), "Version,2.1.1\n");
-                    Call(form, "WebLogUpload");
+                    upload();
                     Assert.Equal(new[] { "TS12345678.csv" }, Directory.GetFiles(up).Select(Path.GetFileName));
                 });
             }
@@ -173,8 +180,8 @@ namespace FenviVan.Tests
             }
         }
 
-        // Takes one mail over SMTP and returns its DATA.
-        static string SmtpSink(TcpListener listener)
+        // Takes one mail over SMTP, greeting once greet is set (or after 10 s), and returns its DATA.
+        static string SmtpSink(TcpListener listener, ManualResetEventSlim greet)
         {
             using (var client = listener.AcceptTcpClient())
             using (var stream = client.GetStream())
@@ -182,6 +189,7 @@ namespace FenviVan.Tests
             using (var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
             {
                 var data = new StringBuilder();
+                greet.Wait(10000);
                 writer.WriteLine("220 sink");
                 string line;
                 while ((line = reader.ReadLine()) != null)

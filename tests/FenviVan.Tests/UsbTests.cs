@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -175,6 +176,17 @@ namespace FenviVan.Tests
                 Assert.Equal(1, C<ComboBox>(form, "twaMethodMgcPumpH2s").SelectedIndex);
                 Assert.EndsWith("sgc-1.5.0.bin", C<Label>(form, "sgcImagePathRemote").Text);
                 Assert.Equal("", C<Label>(form, "mgcImagePathRemote").Text);
+
+                // A config that cannot be written to the key (a link into a missing folder) fails the write.
+                foreach (var file in new[] { "ClipDock/ClipDock.cfg", "SGC/CO.cfg", "MGC/mgc.cfg" })
+                {
+                    var target = Path.Combine(key, "config", file);
+                    File.Delete(target);
+                    Process.Start(new ProcessStartInfo("ln", "-s /no/such/folder/x " + target) { UseShellExecute = false }).WaitForExit();
+                    Call(form, "Write", false);
+                    Assert.Equal("Error writing to disk.", C<Control>(form, "resultBar").Text);
+                    File.Delete(target);
+                }
             });
         }
 
@@ -218,8 +230,6 @@ namespace FenviVan.Tests
             Run(form =>
             {
                 var bar = C<Control>(form, "resultBar");
-                var messages = new List<string>();
-                bar.TextChanged += (s, e) => messages.Add(bar.Text);
 
                 Set(form, "_usbPath", Path.Combine(NewFolder(), "gone"));
                 Call(form, "Read", false);
@@ -233,7 +243,7 @@ namespace FenviVan.Tests
                 C<TextBox>(form, "userIdMgcUnit").Text = "old";
                 C<NumericUpDown>(form, "actLedMgcSUnit").Value = 40;
                 Call(form, "Read", false);
-                Assert.Contains("Config file(s) not found.", messages);
+                Assert.Equal("Config file(s) not found.", bar.Text);
                 Assert.Equal("", C<TextBox>(form, "userIdMgcUnit").Text);
                 Assert.Equal(5m, C<NumericUpDown>(form, "actLedMgcSUnit").Value);
                 Assert.False(C<CheckBox>(form, "actLedMgcS").Checked);

@@ -27,7 +27,7 @@ stubs/irlink/irlink.sh --build
 setsid stubs/irlink/irlink.sh /tmp/fenvivan-ir 127.0.0.1:5000 > "$run/irlink.log" 2>&1 & pids+=(-$!)
 pids+=("$(stubs/printer.sh "$run/cups")")
 
-bin=001_FenviVan/bin/Debug/net48
+bin=FenviVan/bin/Debug/net48
 cp stubs/FenviVan.exe.config "$bin/FenviVan.exe.config"
 cd "$bin"
 CUPS_SERVER="$run/cups/cups.sock" LD_PRELOAD="$root/stubs/irlink/libirlink.so" MONO_IOMAP=all mono FenviVan.exe

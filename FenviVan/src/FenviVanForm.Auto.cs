@@ -433,7 +433,7 @@ namespace FenviVan
                 AutoReportTabUpdate();
                 // Distribution runs only after a parse that succeeded, and only after the report
                 // tab has been refreshed from Report.html.
-                await AutoReporDistribute();
+                await AutoReportDistribute();
             }
             if (mainCalCertList.calCertList.Count > 0)
             {
@@ -478,7 +478,7 @@ namespace FenviVan
         /// Each step reads Report.html again on its own. Archive, network copy and email swallow
         /// their own exceptions, so a failure in one does not stop the steps after it.
         /// </summary>
-        private async Task AutoReporDistribute()
+        private async Task AutoReportDistribute()
         {
             SetProgressText("Distributing Report.");
             SetProgressSuccess();
@@ -809,12 +809,12 @@ namespace FenviVan
                 }
                 else
                 {
-                    string errorFsg = "Failed to upload web report!";
-                    SetProgressText(errorFsg);
+                    string errorMsg = "Failed to upload web report!";
+                    SetProgressText(errorMsg);
                     SetProgressFail();
                     resultBar.Value = 100;
                     await Task.Delay(5000);
-                    Console.WriteLine("ERROR: " + errorFsg);
+                    Console.WriteLine("ERROR: " + errorMsg);
                 }
             }
         }

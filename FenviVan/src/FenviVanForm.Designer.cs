@@ -266,7 +266,7 @@ namespace FenviVan
             this.cbEthernetIPSelection.Size = new System.Drawing.Size(240, 21);
             this.cbEthernetIPSelection.SelectedIndexChanged += new System.EventHandler(this.cbEthernetIPSelection_SelectedIndexChanged);
             this.cbEthernetIPSelection.SelectedValueChanged += new System.EventHandler(this.cbEthernetIPSelection_SelectedValueChanged);
-            this.cbEthernetIPSelection.SelectionChangeCommitted += new System.EventHandler(this.cbEthernetIPSelection_SelectedCommited);
+            this.cbEthernetIPSelection.SelectionChangeCommitted += new System.EventHandler(this.cbEthernetIPSelection_SelectionChangeCommitted);
             this.cbEthernetIPSelection.KeyUp += new KeyEventHandler(this.cbEthernetIPSelection_SelectedKeyUp);
             this.ethAddButton.Name = "ethAddButton";
             this.ethAddButton.AutoSize = true;

@@ -133,7 +133,7 @@ namespace FenviVan
         /// Removes the combo entry for this IP. When it is the only entry, the "no docks found"
         /// placeholder is added first so the list is never empty.
         /// </summary>
-        void cbEthernetIpSelectionnRemoveLineWithIp(IPAddress removeIp)
+        void cbEthernetIpSelectionRemoveLineWithIp(IPAddress removeIp)
         {
             int removeLine;
             var count = cbEthernetIPSelection.Items.Count;
@@ -288,7 +288,7 @@ namespace FenviVan
             cbEthernetIPSelection_ButtonUpdate();
         }
 
-        void cbEthernetIPSelection_SelectedCommited(object sender, EventArgs e)
+        void cbEthernetIPSelection_SelectionChangeCommitted(object sender, EventArgs e)
         {
             cbEthernetIPSelection_ButtonUpdate();
         }
@@ -337,7 +337,7 @@ namespace FenviVan
         {
             var text = cbEthernetIPSelection.Text;
             var ip = EthDockIpFromString(text);
-            cbEthernetIpSelectionnRemoveLineWithIp(ip);
+            cbEthernetIpSelectionRemoveLineWithIp(ip);
             autoDockPollSelectionRemoveLineWithIp(ip);
             cbEthernetIPSelection_ButtonUpdate();
         }

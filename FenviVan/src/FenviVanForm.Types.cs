@@ -96,7 +96,7 @@ namespace FenviVan
         /// Keeps the box near 30767 characters by dropping the oldest 2000 once the limit is
         /// passed, e.g. 30800 characters become 28800.
         /// </summary>
-        private void TrimTexBoxContent()
+        private void TrimTextBoxContent()
         {
             if (_output.InvokeRequired)
             {
@@ -128,7 +128,7 @@ namespace FenviVan
         public override void Write(char value)
         {
             // Trimming before each append stops the box from growing far past the limit.
-            TrimTexBoxContent();
+            TrimTextBoxContent();
 
             if (_output.InvokeRequired)
             {
@@ -145,7 +145,7 @@ namespace FenviVan
 
         public override void WriteLine(string value)
         {
-            TrimTexBoxContent();
+            TrimTextBoxContent();
 
             if (_output.InvokeRequired)
             {
@@ -159,7 +159,7 @@ namespace FenviVan
 
         public override void Write(string value)
         {
-            TrimTexBoxContent();
+            TrimTextBoxContent();
 
             if (_output.InvokeRequired)
             {

@@ -91,7 +91,7 @@ namespace FenviVan
             {
                 // Clearing the cache forces the hash to be read from the file now, so a changed
                 // file is detected.
-                clearCashedHash();
+                clearCachedHash();
                 int index = IndexOf(logFileName);
                 // The file is hashed only when its name is already in the history.
                 if (index >= 0 && logUploadListOfEntries[index].hash == GetHash(logFileName))
@@ -116,7 +116,7 @@ namespace FenviVan
                 else
                 {
                     logUploadListOfEntries.Add(new LogUploadEntry(LogFileName, GetHash(LogFileName)));
-                    clearCashedHash();
+                    clearCachedHash();
                 }
             }
         }
@@ -145,7 +145,7 @@ namespace FenviVan
         SHA256 Sha256 = SHA256.Create();
         string cachedHashFileName = "";
         string cachedHash = "";
-        private void clearCashedHash()
+        private void clearCachedHash()
         {
             cachedHashFileName = "";
             cachedHash = "";

@@ -7,7 +7,7 @@ namespace IrCom.Utilities
     {
         ushort CalculateChecksum(byte[] source);
         byte[] CalculateChecksumBytes(byte[] source);
-        byte[] AppendChecksum(byte[] soruce);
+        byte[] AppendChecksum(byte[] source);
         bool ValidateChecksum(byte[] data);
         byte[] StripChecksum(byte[] data);
     }

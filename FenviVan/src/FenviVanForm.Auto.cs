@@ -221,7 +221,7 @@ namespace FenviVan
             Array.Sort(point);
 
             bool start = false;
-            int fromMid = 0;
+            int earliest = 0;
             for (int i = 0; i < 28; i++)
             {
                 if (point[i] > epochNow)
@@ -232,7 +232,7 @@ namespace FenviVan
                 // has already passed.
                 if (!start && (point[i]) > 0)
                 {
-                    fromMid = i;
+                    earliest = i;
                     start = true;
                 }
             }
@@ -243,7 +243,7 @@ namespace FenviVan
             // Every point this week is in the past, so the earliest one is moved into next week.
             // 604800 is 7 * 86400 seconds. For example, if the only poll is Monday 08:00 and it is
             // now Friday, the result is next Monday 08:00.
-            return point[fromMid] + 604800;
+            return point[earliest] + 604800;
         }
         /// <summary>
         /// Refreshes the sleep progress bar and the countdown text once per timer tick. When no
@@ -870,7 +870,7 @@ namespace FenviVan
                 requestStream.Write(boundaryBuffer, 0, boundaryBuffer.Length);
             }
             //Validate server certificates
-            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(AcceptAllCertifications);
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
             // This callback is set on ServicePointManager, so it applies to every HTTPS request in
             // the process, not just this one.
             using (var response = request.GetResponse())
@@ -882,7 +882,7 @@ namespace FenviVan
             }
 
         }
-        public bool AcceptAllCertifications(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
@@ -1100,7 +1100,7 @@ namespace FenviVan
             actLedMgcPumpUnit.Enabled = actLedMgcPump.Checked;
         }
 
-        void activityLedEnable_CheckedChanged(object sender, EventArgs e)
+        void activityLedEnableMgcSUnit_CheckedChanged(object sender, EventArgs e)
         {
             actLedMgcSUnit.Enabled = actLedMgcS.Checked;
         }

@@ -672,7 +672,7 @@ namespace FenviVan
             this.actLedMgcS.Name = "actLedMgcS";
             this.actLedMgcS.AutoSize = true;
             this.actLedMgcS.Text = "Activity LED";
-            this.actLedMgcS.CheckedChanged += new System.EventHandler(this.activityLedEnable_CheckedChanged);
+            this.actLedMgcS.CheckedChanged += new System.EventHandler(this.activityLedEnableMgcSUnit_CheckedChanged);
             this.actLedMgcSUnit.Name = "actLedMgcSUnit";
             this.actLedMgcSUnit.Maximum = new decimal(60);
             this.actLedMgcSUnit.Minimum = new decimal(1);

@@ -243,13 +243,13 @@ namespace FenviVan
             var text = cbEthernetIPSelection.Text;
             var cbEthernetIPSelectionIp = EthDockIpFromString(text);
             var cbEthernetIpSelectionIpIndex = -2;
-            var comma = (text.EndsWith("~"));
+            var tilde = (text.EndsWith("~"));
 
             if (cbEthernetIPSelectionIp != null)
             {
-                if (comma || cbEthernetIPSelection.SelectedIndex == -1)
+                if (tilde || cbEthernetIPSelection.SelectedIndex == -1)
                 {
-                    if (comma)
+                    if (tilde)
                     {
                         text = text.Substring(0, text.Length - 1);
                     }
@@ -370,10 +370,9 @@ namespace FenviVan
                 return;
             }
 
-            // Two attempts are made. The loop stops early once the reply contains "Test OK", and
-            // Cancelled then means success.
+            // Two attempts are made. The loop stops early once the reply contains "Test OK".
             var tries = 2;
-            var Cancelled = false;
+            var connected = false;
             // A filled-in webURL overrides dockServerURL. A trailing slash is added when missing
             // so dockServerUploader joins as a path segment.
             string address = (webURL.Text != "") ? webURL.Text : dockServerURL;
@@ -383,7 +382,7 @@ namespace FenviVan
             SetProgressText("Testing DockServer Connection.");
             SetProgressSuccess();
             resultBar.Value = 0;
-            while (tries > 0 && Cancelled == false)
+            while (tries > 0 && connected == false)
             {
                 tries--;
                 try
@@ -397,7 +396,7 @@ namespace FenviVan
                     // The reply is decoded with the system ANSI code page before the text check.
                     if (Encoding.Default.GetString(resp).Contains("Test OK"))
                     {
-                        Cancelled = true;
+                        connected = true;
                     }
                 }
                 catch (Exception e2)
@@ -407,7 +406,7 @@ namespace FenviVan
                     Console.WriteLine("ERROR: \r\n" + e2.Message + "\r\n");
                 }
             }
-            if (Cancelled)
+            if (connected)
             {
                 SetProgressText("Connection to DockServer is working.");
                 SetProgressSuccess();

@@ -311,7 +311,7 @@ namespace FenviVan
         /// <summary>
         /// Accepts the server certificate only when no SSL policy error was reported.
         /// </summary>
-        public bool AcceptAllCertifications(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }

@@ -537,8 +537,7 @@ namespace FenviVan
             {
                 try
                 {
-                    string reportContent;
-                    reportContent = File.ReadAllText(reportFile);
+                    string reportContent = File.ReadAllText(reportFile);
                     // The browser needs a loaded document before Document.OpenNew and Write can be
                     // used, so a placeholder is set first.
                     webBrowser1.DocumentText = "0";
@@ -642,8 +641,7 @@ namespace FenviVan
                 string[] emails = autoEmailTo.Text.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);                
                 foreach (string email in emails)
                 {
-                    MailAddress toAddressTmp = new MailAddress(email);
-                    toAddress.Add(toAddressTmp);
+                    toAddress.Add(new MailAddress(email));
                 }              
 
                 string fromPassword = autoEmailPassword.Text;

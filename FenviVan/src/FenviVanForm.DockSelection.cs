@@ -28,7 +28,7 @@ namespace FenviVan
             // buttons stay disabled while parsing.
             autoStateCompleted = autoState.idle;
 
-            autoParseWorker = new FenviVan.AutoParseWorker(DateTimeFormatString());
+            autoParseWorker = new AutoParseWorker(DateTimeFormatString());
             AutoStateParseLogs();
         }
 
@@ -53,9 +53,9 @@ namespace FenviVan
                 // purge file straight into the USB drive path.
                 if (rbOpModeIR.Checked || rbOpModeEthernetDock.Checked)
                 {
-                    List<FenviVan.DockWorkerArgs> dockWorkerArgsList = new List<FenviVan.DockWorkerArgs>();
+                    List<DockWorkerArgs> dockWorkerArgsList = new List<DockWorkerArgs>();
                     // SetTime is queued ahead of the file write in the same worker list.
-                    dockWorkerArgsList.Add(new DockWorkerArgs(DockWorkerArgs.WorkerType.SetTime, null, (string)null, (string)null));
+                    dockWorkerArgsList.Add(new DockWorkerArgs(DockWorkerArgs.WorkerType.SetTime, null));
 
 
                     // The purge request is written to a local temp file first, and the WriteFiles
@@ -436,10 +436,6 @@ namespace FenviVan
             var request = WebRequest.Create(address);
             request.Method = "POST";
             request.ContentType = "text/html";
-            var clientIdCharList = webUser.Text;
-
-            var clientPassword = webPassword.Text; ;
-
             // The boundary comes from the current tick count in hex, so it changes from one
             // request to the next.
             var boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x", System.Globalization.NumberFormatInfo.InvariantInfo);

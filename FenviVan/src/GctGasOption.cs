@@ -46,7 +46,7 @@ namespace FenviVan
             {
                 Concentration.Minimum = 10;
                 Concentration.Maximum = 100;
-                Concentration.Increment = (decimal)1.0;
+                Concentration.Increment = 1.0m;
                 Concentration.DecimalPlaces = 1;
             }
             else if (Gas.SelectedItem.ToString() == "CO")
@@ -97,7 +97,7 @@ namespace FenviVan
             }
             else if (Gas.SelectedItem.ToString() == "O2")
             {
-                Concentration.Value = (decimal)18.0;
+                Concentration.Value = 18.0m;
             }
             else if (Gas.SelectedItem.ToString() == "LEL")
             {

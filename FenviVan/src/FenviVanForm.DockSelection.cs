@@ -214,24 +214,24 @@ namespace FenviVan
         /// </summary>
         int cbEthernetIpSelectionIPIndex(IPAddress ip)
         {
-            var isPresent = -2;
+            var ipIndex = -2;
             if (ip != null)
             {
                 for (var j = 0; j < cbEthernetIPSelection.Items.Count; j++)
                 {
-                    var restOfLine = cbEthernetIPSelection.Items[j].ToString();
-                    IPAddress currentIp = EthDockIpFromString(restOfLine);
+                    var itemText = cbEthernetIPSelection.Items[j].ToString();
+                    IPAddress currentIp = EthDockIpFromString(itemText);
                     if (currentIp != null)
                     {
                         if (currentIp.Equals(ip))
                         {
-                            isPresent = j;
+                            ipIndex = j;
                             break;
                         }
                     }
                 }
             }
-            return isPresent;
+            return ipIndex;
         }
 
         /// <summary>
@@ -301,7 +301,6 @@ namespace FenviVan
         {
             var text = cbEthernetIPSelection.Text;
             var cbEthernetIPSelectionIp = EthDockIpFromString(text);
-            var selected = cbEthernetIPSelection.SelectedIndex;
             if (cbEthernetIPSelectionIp != null)
             {
                 // Add stays enabled while the IP is missing from either list, and Remove while it

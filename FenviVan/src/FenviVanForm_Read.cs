@@ -47,7 +47,6 @@ namespace FenviVan
         private void ReadPrevButton_Click(object sender, EventArgs e)
         {
             var currentIndex = cbEthernetIPSelection.SelectedIndex;
-            var count = cbEthernetIPSelection.Items.Count;
 
             // Steps back only from index 1 or higher. At the first entry the same target is read
             // again.
@@ -696,13 +695,13 @@ namespace FenviVan
         {
             // Builds the control-name suffix by lowercasing the gas and capitalising its first
             // letter. "CO" becomes "Co", so the panel looked up is "sgcPanelCo".
-            StringBuilder gasCheckbox = new StringBuilder(gas.ToLower());
-            gasCheckbox[0] = char.ToUpper(gasCheckbox[0]);
+            StringBuilder gasSuffix = new StringBuilder(gas.ToLower());
+            gasSuffix[0] = char.ToUpper(gasSuffix[0]);
 
-            Control target = FormUtils.GetControlByName(sgcOptions, "sgcPanel" + gasCheckbox);
-            var comboBox = (ComboBox)FormUtils.GetControlByName(target, "display" + gasCheckbox);
-            var chkRT = (CheckBox)FormUtils.GetControlByName(target, "showSensorReadings" + gasCheckbox);
-            var chkHideClock = (CheckBox)FormUtils.GetControlByName(target, "hideClock" + gasCheckbox);
+            Control target = FormUtils.GetControlByName(sgcOptions, "sgcPanel" + gasSuffix);
+            var comboBox = (ComboBox)FormUtils.GetControlByName(target, "display" + gasSuffix);
+            var chkRT = (CheckBox)FormUtils.GetControlByName(target, "showSensorReadings" + gasSuffix);
+            var chkHideClock = (CheckBox)FormUtils.GetControlByName(target, "hideClock" + gasSuffix);
             comboBox.SelectedIndex = DisplayComboBoxFromCheckBoxes(chkRT.Checked, chkHideClock.Checked);
         }
 

@@ -253,6 +253,17 @@ namespace FenviVan
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
                     InventoryFile = dialog.FileName;
+                    try
+                    {
+                        if (!File.Exists(InventoryFile))
+                        {
+                            File.Create(InventoryFile).Close();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        InventoryFile = "SKIP";
+                    }
                     SaveSettings();
                 }
             }

@@ -108,6 +108,10 @@ namespace FenviVan.Tests
                 {
                     item.Checked = item.Text != "S123456789";
                 }
+                Set(form, "InventoryFile", Path.Combine(dest, "Inventory2.csv"));
+                var answer = AnswerDialogs(DialogResult.OK, dialog => dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick());
+                C<ToolStripMenuItem>(form, "setInventoryFilenameToolStripMenuItem").PerformClick();
+                answer.Stop();
                 Setting("LogDeleteAfterDownload", true);
                 try
                 {
@@ -121,7 +125,8 @@ namespace FenviVan.Tests
                 Assert.True(File.Exists(Path.Combine(dest, "M123456789.xlsx")));
                 Assert.False(File.Exists(Path.Combine(dest, "S123456789.csv")));
                 Assert.Contains("Cal Pass,CO,100", File.ReadAllText(Path.Combine(dest, "M123456789.csv")));
-                var inventory = File.ReadAllLines(Path.Combine(dest, "Inventory.csv"));
+                Assert.False(File.Exists(Path.Combine(dest, "Inventory.csv")));
+                var inventory = File.ReadAllLines(Path.Combine(dest, "Inventory2.csv"));
                 Assert.Contains("M123456789,MGC,2026-12-01 08:05:00,Cal Pass,TS12345678", inventory);
                 Assert.Contains("S123456789,SGC,2026-12-02 09:00:00,Bump Fail,TS12345678", inventory);
 

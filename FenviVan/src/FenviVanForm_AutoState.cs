@@ -21,11 +21,11 @@ namespace FenviVan
         }
 
         /// <summary>
-        /// A manual parse also sets the state to idle, so the state alone cannot tell auto mode.
+        /// A manual parse sets the state to idle, so it runs as a manual job while auto mode sleeps.
         /// </summary>
         private bool AutoModeIsActive()
         {
-            return !autoEnd;
+            return !autoEnd && autoStateCompleted != autoState.idle;
         }
 
         /// <summary>

@@ -88,6 +88,14 @@ namespace FenviVan.Tests
                     poll.Value = poll.Value.AddMinutes(2);
                     Assert.True(FormHelper.Pump(() => FormHelper.Get<int>(form, "autoTimerEnd") == end + 120, 5000));
 
+                    // A manual parse while auto mode sleeps starts no round and leaves the sleep timer on.
+                    File.Delete(Path.Combine(logs, "Report.html"));
+                    FormHelper.Get<Button>(form, "parseLogsButton").PerformClick();
+                    Assert.True(FormHelper.Pump(() => FormHelper.Get<Button>(form, "parseLogsButton").Enabled, 60000));
+                    Assert.True(File.Exists(Path.Combine(logs, "Report.html")));
+                    Assert.Equal("idle", State(form));
+                    Assert.True(FormHelper.Get<Timer>(form, "autoTimer").Enabled);
+
                     FormHelper.Set(form, "autoTimerEnd", epochTime.now());
                     Assert.True(FormHelper.Pump(() => State(form) != "sleep", 5000));
                     Assert.True(FormHelper.Pump(() => State(form) == "sleep", 60000), "second round: " + State(form));

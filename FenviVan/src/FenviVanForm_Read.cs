@@ -832,9 +832,15 @@ namespace FenviVan
 
         private void SetInventoryFileNameDefault()
         {
-            // The default inventory lives beside the downloaded logs. If it cannot be created,
-            // "SKIP" is stored so later reads stop updating the inventory.
-            InventoryFile = LogDest + "\\Inventory.csv";
+            // The default inventory lives beside the downloaded logs.
+            SetInventoryFile(LogDest + "\\Inventory.csv");
+        }
+
+        private void SetInventoryFile(string fileName)
+        {
+            // The file is created if missing. If it cannot be created, "SKIP" is stored so later
+            // reads stop updating the inventory.
+            InventoryFile = fileName;
             try
             {
                 if (!File.Exists(InventoryFile))

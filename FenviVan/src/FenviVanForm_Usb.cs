@@ -252,19 +252,7 @@ namespace FenviVan
             {
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    InventoryFile = dialog.FileName;
-                    try
-                    {
-                        if (!File.Exists(InventoryFile))
-                        {
-                            File.Create(InventoryFile).Close();
-                        }
-                    }
-                    catch (Exception)
-                    {
-                        InventoryFile = "SKIP";
-                    }
-                    SaveSettings();
+                    SetInventoryFile(dialog.FileName);
                 }
             }
         }
